@@ -1,0 +1,5 @@
+// SKELETON: to be written by issue 3.
+namespace LibreHardwareMonitor.Hardware
+{
+    public class Computer { }
+}
