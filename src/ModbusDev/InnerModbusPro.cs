@@ -505,7 +505,7 @@ namespace PowerMonitor.ModbusDev
                 info.RecADU = pData;
             }
             
-            eErrInfo err = Modbus.CheckRecFrame(ref info);
+            eErrInfo err = (eErrInfo)Modbus.CheckRecFrame(ref info);
             if (err != eErrInfo.NoErr)
                 return false;
             // Replies to anything other than function code 3 have no values to decode, so a valid
