@@ -76,6 +76,7 @@ namespace PowerMonitor.Upgrade
             }
 
              #region---- Original ----
+            slUpgrade.Clear();
             IDictionaryEnumerator Enumerator1 = HTable1.GetEnumerator();  //old version
             IDictionaryEnumerator Enumerator2 = HTable2.GetEnumerator();  //new version
             string keys = "";
