@@ -435,31 +435,34 @@ namespace PowerMonitor
                 // Buckets are written at most once a minute unless forced or a rewrite is pending,
                 // in which case the write happens on the next call. Sessions are written at most
                 // every 30 seconds.
-                if (force || _rewriteAll || (now - _lastFlush).TotalSeconds >= 60) { _lastFlush = now; WriteBuckets(); }
+                if (force || _rewriteAll || (now - _lastFlush).TotalSeconds >= 60) { _lastFlush = now; WriteBuckets(force); }
                 if (force || (now - _lastFlushSession).TotalSeconds >= 30) { _lastFlushSession = now; WriteSessions(); }
             }
         }
 
         /// <summary>
         /// A rewrite replaces the file with every bucket; otherwise only buckets past _written are
-        /// appended. If writing throws, _written and _rewriteAll stay unchanged, so the next call
-        /// tries again.
+        /// appended. Unless forced, the minute still being filled (_cur, the last bucket) is left
+        /// for a later call, so its line is written once it is complete. If writing throws,
+        /// _written and _rewriteAll stay unchanged, so the next call tries again.
         /// </summary>
-        void WriteBuckets()
+        void WriteBuckets(bool force)
         {
             try {
+                int n = _buckets.Count;
+                if (!force && n > 0 && _buckets[n - 1] == _cur) n--;
                 var sb = new StringBuilder();
                 if (_rewriteAll) {
                     // 全量重写
-                    for (int i = 0; i < _buckets.Count; i++) sb.AppendLine(_buckets[i].ToLine());
+                    for (int i = 0; i < n; i++) sb.AppendLine(_buckets[i].ToLine());
                     File.WriteAllText(BucketFile, sb.ToString(), Encoding.UTF8);
-                    _written = _buckets.Count; _rewriteAll = false;
+                    _written = n; _rewriteAll = false;
                 } else {
                     // 仅追加尚未写入的桶
-                    if (_buckets.Count <= _written) return;
-                    for (int i = _written; i < _buckets.Count; i++) sb.AppendLine(_buckets[i].ToLine());
+                    if (n <= _written) return;
+                    for (int i = _written; i < n; i++) sb.AppendLine(_buckets[i].ToLine());
                     File.AppendAllText(BucketFile, sb.ToString(), Encoding.UTF8);
-                    _written = _buckets.Count;
+                    _written = n;
                 }
             }
             catch (Exception ex) { Paths.Log("history write buckets: " + ex.Message); }

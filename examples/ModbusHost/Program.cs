@@ -4,6 +4,7 @@
  * AppMain.ChlList, polls the device stand-in (stubs/ModbusDevice) through InnerModbusPro and
  * Modbus every 500 ms, puts each request and reply into AppMain.msgQueue, prints the decoded
  * point values when they change, and opens the frame window (ShowComunication) as a plain form.
+ * With the argument "upgrade" it opens the upgrade window (Upgrader) instead.
  */
 using System;
 using System.Linq;
@@ -26,6 +27,11 @@ namespace ModbusHost
         [STAThread]
         static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "upgrade")
+            {
+                Application.Run(new PowerMonitor.Upgrade.Upgrader());
+                return;
+            }
             _channel = new InnerModbusChannel();
             _channel.baseChlPara.ChannelId = 0;
             _channel.baseChlPara.ChannelName = "串口1";

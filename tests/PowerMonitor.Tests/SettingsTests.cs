@@ -59,9 +59,8 @@ namespace PowerMonitor.Tests
             Assert.Equal(defaults.PricePerKwh, cfg.PricePerKwh);
         }
 
-        // Mono fixes its registry folder from HOME at process start, so these two tests reach the
-        // real user's registry: they leave the Run value as they found it and use their own
-        // NotifyIconSettings entries.
+        // The registry is the one under the tests' own home (test.runsettings); these two tests
+        // leave the Run value as they found it and use their own NotifyIconSettings entries.
         [Fact]
         public void StartupWritesAndRemovesTheQuotedRunValue()
         {

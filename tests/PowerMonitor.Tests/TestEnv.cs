@@ -1,7 +1,7 @@
 /*
- * Points the per-user folders (settings, history, the registry that Mono keeps in files) at a
- * fresh temporary folder before any test touches them, and runs the tests one at a time because
- * they share that process-wide state.
+ * Points the per-user settings and history folder at a fresh temporary folder before any test
+ * touches it, and runs the tests one at a time because they share that process-wide state. The
+ * registry, which Mono keeps under the home folder it read at start, is moved by test.runsettings.
  */
 using System;
 using System.IO;
@@ -20,10 +20,9 @@ namespace PowerMonitor.Tests
             Home = Path.Combine(Path.GetTempPath(), "pm-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
-            Environment.SetEnvironmentVariable("HOME", Home);
         }
 
-        /// <summary>Call first in any test that reads or writes Paths.ConfigDir or the registry.</summary>
+        /// <summary>Call first in any test that reads or writes Paths.ConfigDir or history.</summary>
         public static string Init() { return Home; }
     }
 }
