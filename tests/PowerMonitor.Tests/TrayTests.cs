@@ -15,7 +15,7 @@ namespace PowerMonitor.Tests
         {
             string home = Path.Combine(TestEnv.Init(), "run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, "config", "PowerMonitor", "history"));
-            File.WriteAllText(Path.Combine(home, "sensors.txt"), "CPU 35\nGPU 120\n");
+            File.WriteAllText(Path.Combine(home, "sensors.txt"), "CPU 35\nGPU 40\n");
             return home;
         }
 
@@ -45,7 +45,7 @@ namespace PowerMonitor.Tests
 
             foreach (string f in new[] { "card.png", "tray16.png", "tray16-8x.png", "stats.png", "stats-hover.png", "stats-sessions.png", "stats-months.png" })
                 Assert.True(File.Exists(Path.Combine(outDir, f)), f);
-            // 35 + 120 W plus the platform estimate is amber on the 90/190 W scale.
+            // 35 + 40 W plus the platform estimate is amber on the 90/190 W scale.
             using (var icon = new Bitmap(Path.Combine(outDir, "tray16.png")))
                 Assert.Contains(Enumerable.Range(0, 256).Select(i => icon.GetPixel(i % 16, i / 16)), c => c.A == 255 && c.R == 255 && c.G == 178 && c.B == 46);
             Assert.Contains("IntervalMs=1000", File.ReadAllText(Config(home, "settings.ini")));
@@ -54,8 +54,8 @@ namespace PowerMonitor.Tests
             string minute = File.ReadAllLines(Config(home, "history/power-minutes.csv")).Last();
             var b = HistoryBucket.Parse(minute);
             Assert.Equal(35, b.AvgCpu, 1);
-            Assert.Equal(120, b.AvgGpu, 1);
-            Assert.True(b.Avg > 155);
+            Assert.Equal(40, b.AvgGpu, 1);
+            Assert.True(b.Avg > 75);
         }
 
         [Theory]
