@@ -588,7 +588,7 @@ namespace PowerMonitor
             var sb = new StringBuilder();
             sb.AppendLine("时间,平均功率W,最大W,最小W,样本数,平均CPUW,平均GPUW,平台W");
             List<HistoryBucket> all;
-            lock (_lock) all = new List<HistoryBucket>(_buckets);
+            all = AllBuckets(); // copies, so the sampler's updates to the current minute don't mix in
             for (int i = 0; i < all.Count; i++)
             {
                 var b = all[i];

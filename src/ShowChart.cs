@@ -86,7 +86,7 @@ namespace PowerMonitor
         {
             // The menu handlers only set this flag. The chart is rebuilt here, before the next
             // sample, so the old item's points never mix with the new item's. Keep this setup in
-            // step with Chart_Load.
+            // step with Chart_Load; the line type follows the 标示数据点 menu item.
             if (bChangeItem)
             {
                 bChangeItem = false;
@@ -96,7 +96,7 @@ namespace PowerMonitor
                 Series wave1 = new Series();
 
                 wave1.Color = Color.Green;
-                wave1.ChartType = SeriesChartType.FastLine;
+                wave1.ChartType = tsmiIsShowValue.Checked ? SeriesChartType.Spline : SeriesChartType.FastLine;
                 wave1.BorderWidth = 3;
                 wave1.MarkerColor = Color.Red;
                 wave1.MarkerStyle = MarkerStyle.Circle;

@@ -122,8 +122,8 @@ namespace PowerMonitor
         /// </summary>
         private void dgvComMsg_RowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e)
         {
-            SolidBrush brush = new SolidBrush(dgvComMsg.RowHeadersDefaultCellStyle.ForeColor);
-            e.Graphics.DrawString((e.RowIndex + 1).ToString(CultureInfo.CurrentUICulture), dgvComMsg.DefaultCellStyle.Font, brush, e.RowBounds.Location.X + 15, e.RowBounds.Location.Y + 4);
+            using (SolidBrush brush = new SolidBrush(dgvComMsg.RowHeadersDefaultCellStyle.ForeColor))
+                e.Graphics.DrawString((e.RowIndex + 1).ToString(CultureInfo.CurrentUICulture), dgvComMsg.DefaultCellStyle.Font, brush, e.RowBounds.Location.X + 15, e.RowBounds.Location.Y + 4);
         }
         #endregion
         #region 2.1 通过右键菜单冻结、清空表格内容
@@ -358,7 +358,7 @@ namespace PowerMonitor
                     {
                         return -1;
                     }
-                    this.iChlId = iChl;
+                    this.iChlId = AppMain.ChlList[iChl].baseChlPara.ChannelId;
                     break;
                 }
             }

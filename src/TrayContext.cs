@@ -78,6 +78,7 @@ namespace PowerMonitor
         // Tray icon residency helpers
         private Timer _promoteTimer;   // retries tray promotion a few times
         private Timer _trimTimer;      // shrink working set while in the tray
+        private System.Threading.Timer _trimStartTimer; // one trim shortly after start
         private Timer _snapTimer;      // verification snapshots
         /// <summary>
         /// Set only by --snapshot; non-empty means the card snapshot is written and the app then
@@ -207,9 +208,8 @@ namespace PowerMonitor
             _trimTimer.Tick += (s, e) => TrimMemory();
             _trimTimer.Start();
             // The one-shot thread timer adds a trim 6 seconds after start; a period of -1 disables
-            // repeats.
-            var trim = new System.Threading.Timer(_ => TrimMemory(), null, 6000, -1);
-            GC.KeepAlive(trim);
+            // repeats. The field keeps it from being collected before it fires.
+            _trimStartTimer = new System.Threading.Timer(_ => TrimMemory(), null, 6000, -1);
 
             // Reposition the card when display settings change.
             try

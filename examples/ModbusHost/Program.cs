@@ -33,7 +33,7 @@ namespace ModbusHost
                 return;
             }
             _channel = new InnerModbusChannel();
-            _channel.baseChlPara.ChannelId = 0;
+            _channel.baseChlPara.ChannelId = 1;
             _channel.baseChlPara.ChannelName = "串口1";
             _device = new InnerModbusDevice { m_DevId = 1, m_DevName = "电能表", bAddr = 1, byteSqueue = eByteSqueue.高位在前 };
             AddPoint("电压", eDataType.FLOAT, 0, 1f, 1);

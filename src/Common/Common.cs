@@ -138,6 +138,7 @@ namespace PowerMonitor.Common
             if (!Monitor.TryEnter(ProSned, 100)) return false;
             if (SndMb == null)
             {
+                Monitor.Exit(ProSned);
                 throw new NullReferenceException();
             }
             try
@@ -161,7 +162,7 @@ namespace PowerMonitor.Common
                         pbyFrame = new byte[8];
                         // WriteData is read low byte first. WriteData[1] becomes the high byte of
                         // the value and WriteData[0] the low byte.
-                        if (SndMb.WriteData.Length < 2) return false;
+                        if (SndMb.WriteData == null || SndMb.WriteData.Length < 2) return false;
                         pbyFrame[2] = (byte)(SndMb.RegAddr >> 8);
                         pbyFrame[3] = (byte)(SndMb.RegAddr & 0xFF);
                         pbyFrame[4] = SndMb.WriteData[1];
@@ -255,7 +256,7 @@ namespace PowerMonitor.Common
                 {
                     return MB_CRC16_ERROR;
                 }
-                if (ModData.FunCode >= 0x80) //如果是0x80以上报文
+                if (CheckData[1] >= 0x80) //如果是0x80以上报文
                 {
                     return MB_FRAME_ERROR;
                 }

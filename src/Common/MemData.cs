@@ -69,6 +69,8 @@ namespace PowerMonitor.Common
         private long m_MemSize;
         private const Int32 ERROR_ALREADY_EXISTS = 183;
         private const Int32 INVALID_HANDLE_VALUE = -1;
+        // View offsets must be a multiple of the allocation granularity, 64 KiB on Windows.
+        private const UInt32 ALLOCATION_GRANULARITY = 0x10000;
 
 
         public MemData(string strName,long lngSize)
@@ -134,6 +136,8 @@ namespace PowerMonitor.Common
             {
                 return false;
             }
+            // Read and Write copy through this view of the whole block; Close unmaps it.
+            m_pwData = OpenMapping(eFileAccess.FILE_MAP_ALL_ACCESS, 0, (UInt32)lngSize);
             return true;
         }
         #endregion
@@ -151,9 +155,10 @@ namespace PowerMonitor.Common
             int ex = GetLastError();
             if(Ptr==System.IntPtr.Zero)
             {
-                // On failure the mapping handle is closed. The handle field keeps its old value,
-                // so later calls on this object will use a closed handle.
+                // On failure the mapping handle is closed and the field cleared, so later calls on
+                // this object return no view instead of using a closed handle.
                 CloseHandle(m_hSharedMemoryFile);
+                m_hSharedMemoryFile = System.IntPtr.Zero;
                 Exception e;
                 e=new Exception("打开内存共享文件失败！"+ex.ToString("X4"));
                 throw e;
@@ -164,11 +169,13 @@ namespace PowerMonitor.Common
         #region 关闭文件映射
         public void Close()
         {
-            // Nothing is released when the constructor did not complete initialisation.
+            // Nothing is released when the constructor did not complete initialisation, or twice
+            // when Close already ran.
             if(m_bInit==true)
             {
                 UnmapViewOfFile(m_pwData);
                 CloseHandle(m_hSharedMemoryFile);
+                m_bInit=false;
             }
         }
         #endregion
@@ -189,7 +196,7 @@ namespace PowerMonitor.Common
             }
             if(m_bInit==true)
             {
-                Marshal.Copy(m_pwData,bytData,lngAddr,lngSize);
+                Marshal.Copy(IntPtr.Add(m_pwData,lngAddr),bytData,0,lngSize);
             }
             else
             {
@@ -207,7 +214,7 @@ namespace PowerMonitor.Common
             }
             if(m_bInit==true)
             {
-                Marshal.Copy(bytData,lngAddr,m_pwData,lngSize);
+                Marshal.Copy(bytData,0,IntPtr.Add(m_pwData,lngAddr),lngSize);
             }
             else
             {
@@ -221,13 +228,14 @@ namespace PowerMonitor.Common
         {
             if(m_bInit==true)
             {
-                // Each call maps a view just large enough for T at Addr, writes the value, then
-                // unmaps it again.
+                // Each call maps a view from the granularity boundary at or below Addr up to the
+                // end of T, writes the value at Addr, then unmaps it again.
                 UInt32 size =(UInt32)Marshal.SizeOf(typeof(T));
-                IntPtr Ptr=OpenMapping(eFileAccess.FILE_MAP_WRITE, (UInt32)Addr, size);
-                // Passing true releases any unmanaged memory the old contents at Ptr referenced
+                UInt32 off =(UInt32)Addr % ALLOCATION_GRANULARITY;
+                IntPtr Ptr=OpenMapping(eFileAccess.FILE_MAP_WRITE, (UInt32)Addr - off, size + off);
+                // Passing true releases any unmanaged memory the old contents at Addr referenced
                 // before it is overwritten.
-                Marshal.StructureToPtr(Item,Ptr,true);
+                Marshal.StructureToPtr(Item,IntPtr.Add(Ptr,(int)off),true);
                 UnmapViewOfFile(Ptr);
                 return true;
             }
@@ -244,11 +252,15 @@ namespace PowerMonitor.Common
             if(m_bInit==true)
             {
                 UInt32 size=(UInt32)Marshal.SizeOf(typeof(T));
-                // Each read maps a fresh read-only view sized for T at Addr.
-                IntPtr Ptr=OpenMapping(eFileAccess.FILE_MAP_READ, (UInt32)Addr,size);
+                // Each read maps a fresh read-only view, aligned as in WriteObject, and unmaps it
+                // after the copy.
+                UInt32 off=(UInt32)Addr % ALLOCATION_GRANULARITY;
+                IntPtr Ptr=OpenMapping(eFileAccess.FILE_MAP_READ, (UInt32)Addr - off,size + off);
                 if(System.IntPtr.Zero!=Ptr)
                 {
-                    return (T)Marshal.PtrToStructure(Ptr,typeof(T));
+                    T Item=(T)Marshal.PtrToStructure(IntPtr.Add(Ptr,(int)off),typeof(T));
+                    UnmapViewOfFile(Ptr);
+                    return Item;
                 }
                 else
                 {

@@ -244,7 +244,7 @@ namespace PowerMonitor.ModbusDev
                                     if (List_Data[i1].ItemId == pList[fi].startIndex + k && List_Data[i1].bFunCode == pList[fi].FunCode)
                                     {
                                         k++;
-                                        al.AddRange(GetBytesFromData(List_Data[i1].dWriteValue, List_Data[i1].fmult,List_Data[i1].dataType,bytesqueue));
+                                        al.AddRange(GetBytesFromData(List_Data[i1].dWriteValue, List_Data[i1].fmult,List_Data[i1].dataType,bytesqueue) ?? new byte[0]);
                                     }
                                     else if (k != 0)
                                         break;
@@ -256,7 +256,7 @@ namespace PowerMonitor.ModbusDev
                                 if (List_Data[j1].ItemId == pList[fi].startIndex + k && List_Data[j1].ItemId != pList[fi + 1].startIndex && List_Data[j1].bFunCode == pList[fi].FunCode)
                                 {
                                     k++;
-                                    al.AddRange(GetBytesFromData(List_Data[j1].dWriteValue, List_Data[j1].fmult, List_Data[j1].dataType, bytesqueue));
+                                    al.AddRange(GetBytesFromData(List_Data[j1].dWriteValue, List_Data[j1].fmult, List_Data[j1].dataType, bytesqueue) ?? new byte[0]);
                                 }
                                 else if (k != 0)
                                     break;
@@ -273,7 +273,7 @@ namespace PowerMonitor.ModbusDev
                             if (List_Data[m].ItemId == pList[fi].startIndex + k && List_Data[m].bFunCode == pList[fi].FunCode)
                             {
                                 k++;
-                                al.AddRange(GetBytesFromData(List_Data[m].dWriteValue, List_Data[m].fmult, List_Data[m].dataType, bytesqueue));
+                                al.AddRange(GetBytesFromData(List_Data[m].dWriteValue, List_Data[m].fmult, List_Data[m].dataType, bytesqueue) ?? new byte[0]);
                             }
                             else if (k != 0)
                                 break;
@@ -283,7 +283,8 @@ namespace PowerMonitor.ModbusDev
                 }
                 // The buffer is cleared after it is copied, so bytes from one frame never reach
                 // the next. A frame with nothing collected keeps whatever WriteData it already
-                // had.
+                // had. A value that cannot be encoded adds no bytes, so its frame's data falls
+                // short and MakeSendFrame refuses to build it.
                 if (al.Count > 0)
                 {
                     pList[fi].WriteData = (byte[])al.ToArray(typeof(byte));
@@ -548,9 +549,8 @@ namespace PowerMonitor.ModbusDev
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
                             fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
-                            // Point types that are not handled here, such as BYTE, DOUBLE and
-                            // LONG, move to the next point without advancing iStart. The following
-                            // point therefore reads the same bytes.
+                            // BYTE, DOUBLE and LONG points are not decoded here; their bytes (one
+                            // and four registers) are stepped over, so the next point reads its own.
                             if (dataType == eDataType.SHORT || dataType == eDataType.USHORT || dataType == eDataType.WORD)
                             {
                                 // Big-endian register data is reversed so that BitConverter reads
@@ -579,6 +579,10 @@ namespace PowerMonitor.ModbusDev
                                 pDataItem.dCurValue = Math.Round(ExplainData(dataType, DataSrc, iStart, fMult, pDataItem.PointNum), pDataItem.PointNum);
                                 iStart += 4;
                             }
+                            else if (dataType == eDataType.BYTE)
+                                iStart += 2;
+                            else if (dataType == eDataType.DOUBLE || dataType == eDataType.LONG)
+                                iStart += 8;
 
                             UnitIndex++;
                         }
@@ -615,6 +619,10 @@ namespace PowerMonitor.ModbusDev
                                 pDataItem.dCurValue = Math.Round(ExplainData(dataType, DataSrc, iStart, fMult, pDataItem.PointNum), pDataItem.PointNum);
                                 iStart += 4;
                             }
+                            else if (dataType == eDataType.BYTE)
+                                iStart += 2;
+                            else if (dataType == eDataType.DOUBLE || dataType == eDataType.LONG)
+                                iStart += 8;
 
                             UnitIndex++;
                         }
@@ -660,6 +668,10 @@ namespace PowerMonitor.ModbusDev
                                 pDataItem.dCurValue = Math.Round(ExplainData(dataType, DataSrc, iStart, fMult, pDataItem.PointNum), pDataItem.PointNum);
                                 iStart += 4;
                             }
+                            else if (dataType == eDataType.BYTE)
+                                iStart += 2;
+                            else if (dataType == eDataType.DOUBLE || dataType == eDataType.LONG)
+                                iStart += 8;
 
                             UnitIndex++;
                         }
@@ -705,6 +717,10 @@ namespace PowerMonitor.ModbusDev
                                 pDataItem.dCurValue = Math.Round(ExplainData(dataType, DataSrc, iStart, fMult, pDataItem.PointNum), pDataItem.PointNum);
                                 iStart += 4;
                             }
+                            else if (dataType == eDataType.BYTE)
+                                iStart += 2;
+                            else if (dataType == eDataType.DOUBLE || dataType == eDataType.LONG)
+                                iStart += 8;
 
                             UnitIndex++;
                         }
@@ -739,6 +755,10 @@ namespace PowerMonitor.ModbusDev
                                 pDataItem.dCurValue = Math.Round(ExplainData(dataType, DataSrc, iStart, fMult, pDataItem.PointNum), pDataItem.PointNum);
                                 iStart += 4;
                             }
+                            else if (dataType == eDataType.BYTE)
+                                iStart += 2;
+                            else if (dataType == eDataType.DOUBLE || dataType == eDataType.LONG)
+                                iStart += 8;
 
                             UnitIndex++;
                         }
@@ -758,11 +778,12 @@ namespace PowerMonitor.ModbusDev
         private double ExplainData(eDataType DataType, byte[] DataSrc, int startIndex, double Multiple,int PointNum)
         {
             double returnValue = 0;
-            // A multiplier below 1 is first rounded to PointNum decimals. For example, 0.1 stays
-            // 0.1 with PointNum 1 or more.
+            // A multiplier below 1 is first rounded to PointNum decimals, and to at least 6, which
+            // drops the float's error without losing digits. For example, 0.1f gives 0.1 and 0.01
+            // stays 0.01 with PointNum 1.
             if (Multiple < 1)
             {
-                Multiple = Math.Round(Multiple, PointNum);
+                Multiple = Math.Round(Multiple, Math.Max(PointNum, 6));
             }
             switch (DataType)
             {

@@ -72,12 +72,13 @@ namespace PowerMonitor.Upgrade
             catch (System.Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                if (bDirectUpgrade) System.Windows.Forms.MessageBox.Show("读取版本文件失败：" + ex.Message, "提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                 return false;
             }
 
              #region---- Original ----
             slUpgrade.Clear();
-            IDictionaryEnumerator Enumerator1 = HTable1.GetEnumerator();  //old version
+            IDictionaryEnumerator Enumerator1 = new SortedList(HTable1).GetEnumerator();  //old version, ascending: the last key is the current one
             IDictionaryEnumerator Enumerator2 = HTable2.GetEnumerator();  //new version
             string keys = "";
              while (Enumerator1.MoveNext())
@@ -103,7 +104,7 @@ namespace PowerMonitor.Upgrade
              {
                  if ( string .Compare( strOldVersion,   Enumerator2.Key.ToString()  )<0)
                  {
-                     if (string.IsNullOrEmpty(txtLastVersion.Text))
+                     if (string.IsNullOrEmpty(txtLastVersion.Text) || string.Compare(txtLastVersion.Text, Enumerator2.Key.ToString()) < 0)
                      {
                          txtLastVersion.Text = Enumerator2.Key.ToString(); 
                      }

@@ -51,7 +51,8 @@ namespace PowerMonitor.Tests
         [InlineData(3, Read, "01 04 02 00 0A 38 43", Modbus.MB_FUN_ERROR)]
         [InlineData(3, Read, "01 03 02 00 0A 38 44", Modbus.MB_CRC16_ERROR)]
         [InlineData(3, Read, "01 03 04 00 0A D8 42", Modbus.MB_LEN_ERROR)]
-        [InlineData(3, Read, "01 83 02 C0 F1", Modbus.MB_LEN_ERROR)]
+        [InlineData(3, Read, "01 83 02 C0 F1", Modbus.MB_FRAME_ERROR)]
+        [InlineData(1, "01 01 00 00 00 01 FD CA", "01 81 01 81 90", Modbus.MB_FRAME_ERROR)]
         [InlineData(3, Read, null, Modbus.MB_FRAME_ERROR)]
         [InlineData(6, Write6, Write6, Modbus.MB_NO_ERROR)]
         [InlineData(6, Write6, "01 06 00 01 12 35 14 BD", Modbus.MB_FRAME_ERROR)]
@@ -118,17 +119,18 @@ namespace PowerMonitor.Tests
         public void WrittenPointsAreReadBackInEveryByteOrder(eByteSqueue order, string int32OnWire)
         {
             InnerModbusPro pro = new InnerModbusPro();
-            RtuDevice standIn = new RtuDevice(7, 16);
+            RtuDevice standIn = new RtuDevice(7, 18);
             InnerModbusDevice device = new InnerModbusDevice { bAddr = 7, byteSqueue = order };
             device.m_DataList.AddRange(new[]
             {
                 Point(eDataType.INT32, 0), Point(eDataType.SHORT, 2), Point(eDataType.USHORT, 3, mult: 0.1f, decimals: 1),
                 Point(eDataType.FLOAT, 4, decimals: 2), Point(eDataType.UINT32, 6), Point(eDataType.BCD4, 8),
-                Point(eDataType.BCD2_2, 9, decimals: 2), Point(eDataType.BCD8, 10)
+                Point(eDataType.BCD2_2, 9, decimals: 2), Point(eDataType.BCD8, 10),
+                Point(eDataType.BYTE, 12), Point(eDataType.LONG, 13), Point(eDataType.SHORT, 17, mult: 0.01f, decimals: 1)
             });
-            double[] values = { 0x11223344, -1234, 230.5, 12.25, 4000000000, 1234, 12.5, 12345678 };
+            double[] values = { 0x11223344, -1234, 230.5, 12.25, 4000000000, 1234, 12.5, 12345678, 7, 5, 123.4 };
 
-            // Write every point with function 16 (one frame of 12 registers), as a host writes set values.
+            // Write every point with function 16 (one frame of 18 registers), as a host writes set values.
             var writes = device.m_DataList.Select((p, i) => new DevDataItem
             {
                 ItemId = i, dataType = p.dataType, usRegAddr = p.usRegAddr, bFunCode = 16, fmult = p.fmult, dWriteValue = values[i]
@@ -143,8 +145,26 @@ namespace PowerMonitor.Tests
             Assert.True(pro.DealReceiveData(standIn.Answer(pro.m_bDataToSend), ref device, null));
             for (int i = 0; i < values.Length; i++)
             {
+                // BYTE and LONG points are not decoded, only stepped over.
+                if (i == 8 || i == 9) continue;
                 Assert.Equal(values[i], device.GetDataItem(i).dCurValue, 6);
             }
+        }
+
+        [Fact]
+        public void WriteFramesWithAValueThatCannotBeEncodedAreRefusedNotThrown()
+        {
+            // GetBytesFromData has no encoding for WORD: its frame's data falls short and no request is built.
+            InnerModbusPro pro = new InnerModbusPro();
+            var items = new List<DevDataItem>
+            {
+                new DevDataItem { ItemId = 0, dataType = eDataType.WORD, usRegAddr = 0, bFunCode = 16, fmult = 1, dWriteValue = 5 },
+                new DevDataItem { ItemId = 1, dataType = eDataType.SHORT, usRegAddr = 1, bFunCode = 16, fmult = 1, dWriteValue = 6 },
+                new DevDataItem { ItemId = 2, dataType = eDataType.WORD, usRegAddr = 9, bFunCode = 6, fmult = 1, dWriteValue = 5 }
+            };
+            List<ModbusInfo> frames = pro.GetSendFrame(7, items, eByteSqueue.高位在前);
+            Assert.Equal(2, frames.Count);
+            Assert.All(frames, f => Assert.Null(f.SendADU));
         }
 
         private static T Find<T>(Control parent) where T : Control
@@ -159,7 +179,7 @@ namespace PowerMonitor.Tests
 
         private static msgInfo Frame(int device, eMsgType type, string bytes)
         {
-            return new msgInfo { chlId = 0, devId = device, msgType = type, sendtime = DateTime.Now, msgBytes = Hex(bytes) };
+            return new msgInfo { chlId = 3, devId = device, msgType = type, sendtime = DateTime.Now, msgBytes = Hex(bytes) };
         }
 
         [Fact]
@@ -168,6 +188,7 @@ namespace PowerMonitor.Tests
             AppMain.ChlList.Clear();
             InnerModbusChannel channel = new InnerModbusChannel();
             channel.baseChlPara.ChannelName = "串口1";
+            channel.baseChlPara.ChannelId = 3;   // an id that is not the channel's index
             channel.m_DeviceList.Add(new InnerModbusDevice { m_DevId = 1, m_DevName = "电能表" });
             channel.m_DeviceList.Add(new InnerModbusDevice { m_DevId = 2, m_DevName = "温控器" });
             AppMain.ChlList.Add(channel);
@@ -184,7 +205,7 @@ namespace PowerMonitor.Tests
                 form.DisplayTxRxMsg(Frame(1, eMsgType.msgSend, "01 03"));
                 form.DisplayTxRxMsg(Frame(2, eMsgType.msgSend, "02 03"));
                 Assert.Equal(1, grid.Rows.Count - 1);
-                Assert.Equal("C00_D01发送", grid.Rows[0].Cells[0].Value);
+                Assert.Equal("C03_D01发送", grid.Rows[0].Cells[0].Value);
                 Assert.Equal("01  03  ", grid.Rows[0].Cells[2].Value);
 
                 ToolStripItem freeze = grid.ContextMenuStrip.Items[0], clear = grid.ContextMenuStrip.Items[1];
@@ -194,7 +215,7 @@ namespace PowerMonitor.Tests
                 freeze.PerformClick();
                 form.DisplayTxRxMsg(Frame(1, eMsgType.msgReceiveOK, "01 03 00"));
                 Assert.Equal(2, grid.Rows.Count - 1);
-                Assert.Equal("C00_D01接收", grid.Rows[1].Cells[0].Value);
+                Assert.Equal("C03_D01接收", grid.Rows[1].Cells[0].Value);
 
                 clear.PerformClick();
                 form.DisplayTxRxMsg(Frame(1, eMsgType.msgSend, "01 06"));
@@ -203,7 +224,7 @@ namespace PowerMonitor.Tests
                 tree.SelectedNode = channelNode.Nodes[1];
                 Assert.Equal(2, form.IDevId);
                 form.DisplayTxRxMsg(Frame(2, eMsgType.msgSend, "02 03"));
-                Assert.Equal("C00_D02发送", grid.Rows[0].Cells[0].Value);
+                Assert.Equal("C03_D02发送", grid.Rows[0].Cells[0].Value);
                 Assert.Equal(1, grid.Rows.Count - 1);
             }
         }

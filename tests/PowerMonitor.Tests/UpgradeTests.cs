@@ -1,14 +1,17 @@
 /*
  * The upgrade window's helpers: the INI reader, the version list reader and the download from a
  * server on 127.0.0.1 (an HttpListener started here), including the server-down path the window
- * relies on to still open.
+ * relies on to still open; and the window's comparison of the installed and the new version list.
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using PowerMonitor.Upgrade;
 using Xunit;
 
@@ -108,6 +111,42 @@ namespace PowerMonitor.Tests
                 listener.Stop();
             }
             Assert.False(new OperateClass().Download(local, "PowerMonitor.exe", server, "", "", "Update/"));
+        }
+    
+        static void WriteVersions(string path, params string[] versions)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "<Update>" + string.Concat(versions.Select(v => "<Version No=\"" + v + "\">f" + v + ".dll</Version>")) + "</Update>");
+        }
+
+        /// <summary>Opens the window on the given lists (the server's list as if fetched), answering No to any prompt.</summary>
+        static string LatestShown(string[] installed, string[] offered)
+        {
+            string dir = TempDir(), oldXml = Path.Combine(dir, "Update.xml"), newXml = Path.Combine(dir, "NewVersion", "Update.xml");
+            WriteVersions(oldXml, installed);
+            WriteVersions(newXml, offered);
+            var closer = new System.Windows.Forms.Timer { Interval = 200 };
+            using (var upgrader = new Upgrader())
+            {
+                // The window's paths lie beside the test host (with backslashes); point them at this folder.
+                typeof(Upgrader).GetField("strOldXmlName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(upgrader, oldXml);
+                typeof(Upgrader).GetField("strNewXmlName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(upgrader, newXml);
+                closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != upgrader).ToList()) f.Close(); };
+                closer.Start();
+                upgrader.Show();
+                closer.Dispose();
+                return upgrader.Controls.Find("txtLastVersion", true)[0].Text;
+            }
+        }
+
+        [Fact]
+        public void UpgraderComparesWithTheHighestInstalledVersionAndShowsTheLatestNewOne()
+        {
+            LatestShown(new[] { "1.0.0.001", "1.0.0.002" }, new[] { "1.0.0.001", "1.0.0.002" });
+            Assert.Empty(Upgrader.slUpgrade);   // 1.0.0.002 is installed: nothing to offer
+
+            Assert.Equal("1.0.0.003", LatestShown(new[] { "1.0.0.001" }, new[] { "1.0.0.001", "1.0.0.002", "1.0.0.003" }));
+            Assert.Equal(new[] { "1.0.0.002", "1.0.0.003" }, Upgrader.slUpgrade.Keys);
         }
     }
 }
