@@ -112,7 +112,7 @@ namespace PowerMonitor.Tests
             }
             Assert.False(new OperateClass().Download(local, "PowerMonitor.exe", server, "", "", "Update/"));
         }
-    
+
         static void WriteVersions(string path, params string[] versions)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
