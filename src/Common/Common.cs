@@ -53,7 +53,7 @@ namespace PowerMonitor.Common
     /// </summary>
     public class Modbus
     {
-        private static object ProSned = new object();
+        private static object ProSend = new object();
         private static object ProRec = new object();
         private static object stcProRec = new object();
 
@@ -135,10 +135,10 @@ namespace PowerMonitor.Common
             ushort Pos = 0;
             // If the lock is not taken within 100 ms the call returns false without building a
             // frame, so the caller cannot tell lock contention from bad input.
-            if (!Monitor.TryEnter(ProSned, 100)) return false;
+            if (!Monitor.TryEnter(ProSend, 100)) return false;
             if (SndMb == null)
             {
-                Monitor.Exit(ProSned);
+                Monitor.Exit(ProSend);
                 throw new NullReferenceException();
             }
             try
@@ -213,7 +213,7 @@ namespace PowerMonitor.Common
             }
             finally
             {
-                Monitor.Exit(ProSned);
+                Monitor.Exit(ProSend);
             }
         }
 
