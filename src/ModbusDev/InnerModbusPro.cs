@@ -17,7 +17,7 @@ namespace PowerMonitor.ModbusDev
         /// </summary>
         public int strProID
         {
-            get { return (int)0; }
+            get { return 0; }
         }
         /// <summary>
         /// 协议名称
@@ -536,7 +536,7 @@ namespace PowerMonitor.ModbusDev
                 int iStart = 0;
                 // 整理了数据寄存器，使解析方便
                 int UnitIndex = CurPoll.startIndex;
-                float fMult = (float)0.0;
+                float fMult = 0f;
                 eDataType dataType = eDataType.INT32;
                 switch (pDevice.byteSqueue)
                 {
@@ -547,7 +547,7 @@ namespace PowerMonitor.ModbusDev
                         while (iStart < DataSrc.Length && UnitIndex < pDevice.m_DataList.Count)
                         {
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
-                            fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
+                            fMult = pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
                             // BYTE, DOUBLE and LONG points are not decoded here; their bytes (one
                             // and four registers) are stepped over, so the next point reads its own.
@@ -591,7 +591,7 @@ namespace PowerMonitor.ModbusDev
                         while (iStart < DataSrc.Length && UnitIndex < pDevice.m_DataList.Count)
                         {
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
-                            fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
+                            fMult = pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
                             if (dataType == eDataType.SHORT || dataType == eDataType.USHORT || dataType == eDataType.WORD)
                             {
@@ -631,7 +631,7 @@ namespace PowerMonitor.ModbusDev
                         while (iStart < DataSrc.Length && UnitIndex < pDevice.m_DataList.Count)
                         {
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
-                            fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
+                            fMult = pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
                             if (dataType == eDataType.SHORT || dataType == eDataType.USHORT || dataType == eDataType.WORD)
                             {
@@ -680,7 +680,7 @@ namespace PowerMonitor.ModbusDev
                         while (iStart < DataSrc.Length && UnitIndex < pDevice.m_DataList.Count)
                         {
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
-                            fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
+                            fMult = pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
                             if (dataType == eDataType.SHORT || dataType == eDataType.USHORT || dataType == eDataType.WORD)
                             {
@@ -730,7 +730,7 @@ namespace PowerMonitor.ModbusDev
                         while (iStart < DataSrc.Length && UnitIndex < pDevice.m_DataList.Count)
                         {
                             dataType = pDevice.m_DataList[UnitIndex].dataType;
-                            fMult = (float)pDevice.m_DataList[UnitIndex].fmult;
+                            fMult = pDevice.m_DataList[UnitIndex].fmult;
                             InnerModbusTemplate pDataItem = pDevice.m_DataList[UnitIndex];
                             if (dataType == eDataType.SHORT || dataType == eDataType.USHORT || dataType == eDataType.WORD)
                             {
