@@ -13,8 +13,7 @@ namespace PowerMonitor
 		public static byte CheckSum(byte[] buf,int len)
 		{
 			int sum = 0;
-			int len1 = 0;
-			len1 = len;
+			int len1 = len;
 			// Clamps to the buffer's length; a zero or negative len sums nothing and returns 0.
 			if(buf.Length < len) len1 = buf.Length;
 			for(int i=0;i<len1;i++)
@@ -31,14 +30,12 @@ namespace PowerMonitor
 		/// </summary>
 		public static byte CheckXOR(byte[] strData, int len)
 		{
-			byte chXOR = 0,ch = 0;
-			int len1 = 0;
-			len1 = len;
+			byte chXOR = 0;
+			int len1 = len;
 			if(strData.Length < len) len1 = strData.Length;
 			for(int i=0;i<len1;i++)
 			{
-				ch = strData[i];
-				chXOR^=ch;
+				chXOR^=strData[i];
 			}
 			return chXOR;
 		}
@@ -50,9 +47,8 @@ namespace PowerMonitor
 		/// <param name="leng">数组的大小</param>
 		public static ushort CheckCRC16(byte[] buf,int leng)
 		{
-			ushort crcReg = 0xFFFF,crcValue = 0;
-			int len1 = 0;
-			len1 = leng;
+			ushort crcReg = 0xFFFF;
+			int len1 = leng;
 			if(buf.Length < leng) len1 = buf.Length;
 			for(int i=0;i<len1;i++)
 			{
@@ -71,8 +67,7 @@ namespace PowerMonitor
 					}
 				}
 			}
-			crcValue = crcReg;
-			return crcValue;
+			return crcReg;
 		}
 
 		/// <summary>
@@ -107,8 +102,7 @@ namespace PowerMonitor
 		public static byte CheckNSum(byte[] buf,int len)
 		{
 			int sum = 0;
-			int len1 = 0;
-			len1 = len;
+			int len1 = len;
 			if(buf.Length < len) len1 = buf.Length;
 			for(int i=0;i<len1;i++)
 			{
