@@ -396,8 +396,7 @@ namespace PowerMonitor
                     // Session energy follows the same 0 to 30 second interval rule as the bucket,
                     // so bucket and session totals grow together. CPU and GPU energy are added
                     // only when that reading is present.
-                    double t = total * dtSec / 3600.0;
-                    _session.Wh += t;
+                    _session.Wh += total * dtSec / 3600.0;
                     if (r.CpuOk) _session.CpuWh += cpu * dtSec / 3600.0;
                     if (r.GpuOk) _session.GpuWh += gpu * dtSec / 3600.0;
                     _session.PlatWh += plat * dtSec / 3600.0;
@@ -587,8 +586,7 @@ namespace PowerMonitor
             // 0 for a bucket without samples.
             var sb = new StringBuilder();
             sb.AppendLine("时间,平均功率W,最大W,最小W,样本数,平均CPUW,平均GPUW,平台W");
-            List<HistoryBucket> all;
-            all = AllBuckets(); // copies, so the sampler's updates to the current minute don't mix in
+            List<HistoryBucket> all = AllBuckets(); // copies, so the sampler's updates to the current minute don't mix in
             for (int i = 0; i < all.Count; i++)
             {
                 var b = all[i];
