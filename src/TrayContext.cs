@@ -86,7 +86,6 @@ namespace PowerMonitor
         /// </summary>
         private string _snapPath;
         private int _promoteTries;
-        private int _dbg;
 
         /// <summary>
         /// MinValue makes the first sample run a budget check at once, since its distance from
@@ -470,8 +469,7 @@ namespace PowerMonitor
             double dt = 0.0;
             if (_lastTime != DateTime.MinValue)
             {
-                var span = r.Time - _lastTime;
-                dt = span.TotalSeconds;
+                dt = (r.Time - _lastTime).TotalSeconds;
                 if (dt > 0 && dt < 30) _wh += r.TotalSm * dt / 3600.0;
                 else dt = 0;
             }
@@ -540,7 +538,6 @@ namespace PowerMonitor
             else { val = r.TotalSm; warn = 90; hot = 190; }
 
             string txt = TrayText(val);
-            _dbg++;
             Color c = val < warn ? Color.FromArgb(255, 62, 205, 132)
                      : val < hot ? Color.FromArgb(255, 255, 178, 46)
                                   : Color.FromArgb(255, 255, 96, 92);
