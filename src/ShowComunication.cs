@@ -95,7 +95,7 @@ namespace PowerMonitor
         /// Only an InnerModbusChannel gets device children, keyed by device id text. Other channel
         /// types stay leaf nodes and return false.
         /// </summary>
-        private bool RefreshDevTree(ref TreeNode node, global::PowerMonitor.BaseCtrl.Channel Chl)
+        private bool RefreshDevTree(ref TreeNode node, Channel Chl)
         {
             InnerModbusChannel innerModbus = null;
             if (Chl is InnerModbusChannel)
@@ -153,7 +153,7 @@ namespace PowerMonitor
         #endregion
 
         #region 3、显示收发报文
-        public void DisplayTxRxMsg(msgInfo DisMsg)
+        public void DisplayTxRxMsg(msgInfo msg)
         {
             bool gotLock = false;
             try
@@ -178,8 +178,6 @@ namespace PowerMonitor
                     isClear = false;
                     dgvComMsg.Rows.Clear();
                 }
-
-                msgInfo msg = DisMsg;
 
                 string strDevName = "";
 
@@ -279,8 +277,7 @@ namespace PowerMonitor
                     {
                         // Two upper-case hex digits and two spaces per byte, e.g. {0x01, 0x03}
                         // gives "01  03  ". An empty array gives an empty cell.
-                        string str = msg.msgBytes[i].ToString("X02") + "  ";
-                        strAll = strAll + str;
+                        strAll = strAll + msg.msgBytes[i].ToString("X02") + "  ";
                     }
                     dgvRow.Cells[2].Value = strAll;
                 }
