@@ -78,18 +78,18 @@ namespace PowerMonitor.Upgrade
 
              #region---- Original ----
             slUpgrade.Clear();
-            IDictionaryEnumerator Enumerator1 = new SortedList(HTable1).GetEnumerator();  //old version, ascending: the last key is the current one
-            IDictionaryEnumerator Enumerator2 = HTable2.GetEnumerator();  //new version
+            IDictionaryEnumerator oldEnumerator = new SortedList(HTable1).GetEnumerator();  //old version, ascending: the last key is the current one
+            IDictionaryEnumerator newEnumerator = HTable2.GetEnumerator();  //new version
             string keys = "";
-             while (Enumerator1.MoveNext())
+             while (oldEnumerator.MoveNext())
             {
                 if (keys == "")
                 {
-                    keys = Enumerator1.Key.ToString(); 
+                    keys = oldEnumerator.Key.ToString(); 
                 }
                 else
                 {
-                    keys +="\n"+  Enumerator1.Key ;
+                    keys +="\n"+  oldEnumerator.Key ;
                 }
             }
              if (keys.IndexOf("\n") != -1)
@@ -100,15 +100,15 @@ namespace PowerMonitor.Upgrade
              {
                  strOldVersion = keys; 
              }
-             while (Enumerator2.MoveNext())
+             while (newEnumerator.MoveNext())
              {
-                 if ( string .Compare( strOldVersion,   Enumerator2.Key.ToString()  )<0)
+                 if ( string .Compare( strOldVersion,   newEnumerator.Key.ToString()  )<0)
                  {
-                     if (string.IsNullOrEmpty(txtLastVersion.Text) || string.Compare(txtLastVersion.Text, Enumerator2.Key.ToString()) < 0)
+                     if (string.IsNullOrEmpty(txtLastVersion.Text) || string.Compare(txtLastVersion.Text, newEnumerator.Key.ToString()) < 0)
                      {
-                         txtLastVersion.Text = Enumerator2.Key.ToString(); 
+                         txtLastVersion.Text = newEnumerator.Key.ToString(); 
                      }
-                     slUpgrade[Enumerator2.Key.ToString()] = Enumerator2.Value.ToString();
+                     slUpgrade[newEnumerator.Key.ToString()] = newEnumerator.Value.ToString();
                  }
              }
           
