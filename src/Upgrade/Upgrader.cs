@@ -15,7 +15,7 @@ namespace PowerMonitor.Upgrade
          public static SortedList<string, string> slUpgrade = new SortedList<string, string>();
              
         private readonly OperateClass operateclass = new OperateClass();
-        private readonly String strName = Application.StartupPath + @"\update\UpgradeSet.ini";
+        private readonly String strIniName = Application.StartupPath + @"\update\UpgradeSet.ini";
 
         private readonly string strNewXmlName = Application.StartupPath + @"\update\NewVersion\Update.xml";
         private readonly string strOldXmlName = Application.StartupPath + @"\update\Update.xml";
@@ -26,9 +26,9 @@ namespace PowerMonitor.Upgrade
         public Upgrader()
         {
             InitializeComponent();
-            strServer = operateclass.ReadString("UpgradeSet", "Server", "", strName);
-            strUserID = operateclass.ReadString("UpgradeSet", "UserID", "", strName);
-            strPwd = operateclass.ReadString("UpgradeSet", "Pwd", "", strName);
+            strServer = operateclass.ReadString("UpgradeSet", "Server", "", strIniName);
+            strUserID = operateclass.ReadString("UpgradeSet", "UserID", "", strIniName);
+            strPwd = operateclass.ReadString("UpgradeSet", "Pwd", "", strIniName);
             txtVesion.Text = strVersion;
             txtVesionInfo.Text = strVersionInfo;
             _bLoad = operateclass.Download(Application.StartupPath + @"\update\NewVersion\", "Update.xml", strServer, strUserID, strPwd, "Update/TestMonitor/" ) ;
