@@ -1,5 +1,5 @@
 /*
- * Tests of the statistics window and the HistoryStore queries it rests on: the snapshot job for
+ * Tests of the statistics window and the HistoryStore queries it rests on: the snapshot of
  * each view, month and day aggregation, the hover pick, the CSV export, and the month and day
  * boundaries of the store's sums. Each test writes its own history files and loads them.
  */
