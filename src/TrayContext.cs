@@ -524,7 +524,7 @@ namespace PowerMonitor
                 // The null path always rebuilds the grey placeholder and records -- so a later
                 // real value differs.
                 if (_icon != null) { _icon.Dispose(); _icon = null; }
-                _icon = IconFactory.Create("--", Color.FromArgb(255, 140, 150, 168), IconSize());
+                _icon = IconFactory.Create("--", CardForm.Dim, IconSize());
                 _ni.Icon = _icon;
                 _iconText = "--";
                 return;
@@ -538,9 +538,9 @@ namespace PowerMonitor
             else { val = r.TotalSm; warn = 90; hot = 190; }
 
             string txt = TrayText(val);
-            Color c = val < warn ? Color.FromArgb(255, 62, 205, 132)
-                     : val < hot ? Color.FromArgb(255, 255, 178, 46)
-                                  : Color.FromArgb(255, 255, 96, 92);
+            Color c = val < warn ? CardForm.Green
+                     : val < hot ? CardForm.Amber
+                                  : CardForm.Red;
 
             // Only redraw the icon when the displayed number or colour changes.
             if (txt != _iconText || !c.Equals(_iconColor) || _ni.Icon == null)
@@ -660,9 +660,9 @@ namespace PowerMonitor
                 // shows; with no reading the total is taken as 0, giving a green 0.
                 double total = _last == null ? 0 : _last.TotalSm;
                 string txt = TrayText(total);
-                Color c = total < 90 ? Color.FromArgb(255, 62, 205, 132)
-                         : total < 190 ? Color.FromArgb(255, 255, 178, 46)
-                                       : Color.FromArgb(255, 255, 96, 92);
+                Color c = total < 90 ? CardForm.Green
+                         : total < 190 ? CardForm.Amber
+                                       : CardForm.Red;
                 using (var ic = IconFactory.Create(txt, c, 16))
                 using (var bmp = ic.ToBitmap())
                 {
