@@ -60,7 +60,7 @@ namespace PowerMonitor.ModbusDev
             // it. The defaults (2 and 0) are replaced before either is used.
             ushort i = 2;
             ushort j = 0;
-            int _startIndex = 0;
+            int frameStartIndex = 0;
             //整理了多个数据寄存器，使呼唤报文个数尽量少
 
             bFunCode = pDevice.m_DataList[0].bFunCode;
@@ -116,12 +116,12 @@ namespace PowerMonitor.ModbusDev
                     j = i;
                     // startIndex is the position in m_DataList of the frame's first point.
                     // ExplainReceiveData starts decoding from this position.
-                    pInfo.startIndex = _startIndex;
+                    pInfo.startIndex = frameStartIndex;
                     m_SndFrame.Add(pInfo);
                     usRegAddr = pDevice.m_DataList[iloop].usRegAddr;
                     bFunCode = pDevice.m_DataList[iloop].bFunCode;
                     RegNum = 0;
-                    _startIndex = iloop;
+                    frameStartIndex = iloop;
                     nextAddr = usRegAddr;
                 }
             }
@@ -129,10 +129,10 @@ namespace PowerMonitor.ModbusDev
             // the width of the final point completes the count. A single point gives one frame
             // sized to that point.
             pInfo = new ModbusInfo();
-            pInfo.FunCode = pDevice.m_DataList[_startIndex].bFunCode;
+            pInfo.FunCode = pDevice.m_DataList[frameStartIndex].bFunCode;
             pInfo.RegAddr = usRegAddr;
             pInfo.RegNum = (ushort)(RegNum + i);
-            pInfo.startIndex = _startIndex;
+            pInfo.startIndex = frameStartIndex;
             m_SndFrame.Add(pInfo);
             if (m_SndFrame.Count <= 0) return false;
             return true;
@@ -155,7 +155,7 @@ namespace PowerMonitor.ModbusDev
             ushort RegNum = 0;
             ushort i = 2;
             ushort j = 0;
-            int _startIndex = 0;
+            int frameStartIndex = 0;
             //整理了多个数据寄存器，使呼唤报文个数尽量少
 
             bFunCode = List_Data[0].bFunCode;
@@ -197,20 +197,20 @@ namespace PowerMonitor.ModbusDev
                     j = i;
                     // Here startIndex is an ItemId. The write-data search below matches
                     // consecutive ItemIds starting from this value.
-                    pInfo.startIndex = List_Data[_startIndex].ItemId;
+                    pInfo.startIndex = List_Data[frameStartIndex].ItemId;
                     pList.Add(pInfo);
                     usRegAddr = List_Data[iloop].usRegAddr;
                     bFunCode = List_Data[iloop].bFunCode;
                     RegNum = 0;
-                    _startIndex = iloop;
+                    frameStartIndex = iloop;
                     nextAddr = usRegAddr;
                 }
             }
             pInfo = new ModbusInfo();
-            pInfo.FunCode = List_Data[_startIndex].bFunCode;
+            pInfo.FunCode = List_Data[frameStartIndex].bFunCode;
             pInfo.RegAddr = usRegAddr;
             pInfo.RegNum = (ushort)(RegNum + i);
-            pInfo.startIndex = List_Data[_startIndex].ItemId;
+            pInfo.startIndex = List_Data[frameStartIndex].ItemId;
             pList.Add(pInfo);
             if (pList.Count <= 0) return pList;
 
