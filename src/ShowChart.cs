@@ -128,8 +128,8 @@ namespace PowerMonitor
 
             // This is read on every tick, so a new point count applies at the next trim. The
             // control's minimum is 100.
-            int numVal = (int)numDispMaxCnt.Value;
-            int numVal2 = numVal - 1;
+            int maxCnt = (int)numDispMaxCnt.Value;
+            int keepCnt = maxCnt - 1;
 
             // X starts at 1 and rises by one per sample, so the point X values match pointIndex
             // after the increment.
@@ -145,17 +145,17 @@ namespace PowerMonitor
             {
                 WaveRecChart.ChartAreas[0].AxisX.Maximum = pointIndex;
             }
-            // The outer loop runs at most once, because the inner loop trims below numVal. With
-            // numVal = 100, adding the 101st point removes X = 1 and 2, keeps the 99 points X =
+            // The outer loop runs at most once, because the inner loop trims below maxCnt. With
+            // maxCnt = 100, adding the 101st point removes X = 1 and 2, keeps the 99 points X =
             // 3..101, and sets the X axis to 2..102.
-            while (WaveRecChart.Series[0].Points.Count > numVal)
+            while (WaveRecChart.Series[0].Points.Count > maxCnt)
             {
-                while (WaveRecChart.Series[0].Points.Count > numVal2)
+                while (WaveRecChart.Series[0].Points.Count > keepCnt)
                 {
                     WaveRecChart.Series[0].Points.RemoveAt(0);
                 }
-                WaveRecChart.ChartAreas[0].AxisX.Minimum = pointIndex - numVal2;
-                WaveRecChart.ChartAreas[0].AxisX.Maximum = WaveRecChart.ChartAreas[0].AxisX.Minimum + numVal;
+                WaveRecChart.ChartAreas[0].AxisX.Minimum = pointIndex - keepCnt;
+                WaveRecChart.ChartAreas[0].AxisX.Maximum = WaveRecChart.ChartAreas[0].AxisX.Minimum + maxCnt;
             }
             WaveRecChart.Invalidate();
         }
