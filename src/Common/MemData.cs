@@ -126,9 +126,7 @@ namespace PowerMonitor.Common
                     if(m_hSharedMemoryFile == System.IntPtr.Zero)
                     {
                         m_bInit=false;
-                        Exception e;
-                        e=new Exception("创建共享内存失败,程序无法正常运行！");
-                        throw e;
+                        throw new Exception("创建共享内存失败,程序无法正常运行！");
                     }
                 }
             }
@@ -146,10 +144,9 @@ namespace PowerMonitor.Common
         {
             if(m_hSharedMemoryFile==System.IntPtr.Zero)
                 return System.IntPtr.Zero;
-            IntPtr  Ptr=System.IntPtr.Zero;
             // Only the low DWORD of the offset is passed. Windows requires the offset to be a
             // multiple of the system allocation granularity, otherwise the call fails.
-            Ptr=MapViewOfFile(m_hSharedMemoryFile,fileAccess,0,lngAddr,lngSize);
+            IntPtr  Ptr=MapViewOfFile(m_hSharedMemoryFile,fileAccess,0,lngAddr,lngSize);
             // The error code is read straight after the call so later API calls cannot overwrite
             // it.
             int ex = GetLastError();
@@ -159,9 +156,7 @@ namespace PowerMonitor.Common
                 // this object return no view instead of using a closed handle.
                 CloseHandle(m_hSharedMemoryFile);
                 m_hSharedMemoryFile = System.IntPtr.Zero;
-                Exception e;
-                e=new Exception("打开内存共享文件失败！"+ex.ToString("X4"));
-                throw e;
+                throw new Exception("打开内存共享文件失败！"+ex.ToString("X4"));
             }
             return Ptr;
         }
@@ -264,14 +259,12 @@ namespace PowerMonitor.Common
                 }
                 else
                 {
-                    Exception ex = new Exception("共享内存数据读取失败！");
-                    throw ex;
+                    throw new Exception("共享内存数据读取失败！");
                 }
             }
             else
             {
-                Exception ex = new Exception("共享内存数据读取失败！");
-                throw ex;
+                throw new Exception("共享内存数据读取失败！");
             }
         }
         #endregion
