@@ -149,14 +149,14 @@ namespace PowerMonitor.Common
             IntPtr  Ptr=MapViewOfFile(m_hSharedMemoryFile,fileAccess,0,lngAddr,lngSize);
             // The error code is read straight after the call so later API calls cannot overwrite
             // it.
-            int ex = GetLastError();
+            int lastError = GetLastError();
             if(Ptr==System.IntPtr.Zero)
             {
                 // On failure the mapping handle is closed and the field cleared, so later calls on
                 // this object return no view instead of using a closed handle.
                 CloseHandle(m_hSharedMemoryFile);
                 m_hSharedMemoryFile = System.IntPtr.Zero;
-                throw new Exception("打开内存共享文件失败！"+ex.ToString("X4"));
+                throw new Exception("打开内存共享文件失败！"+lastError.ToString("X4"));
             }
             return Ptr;
         }
